@@ -1,0 +1,7 @@
+using Avalonia.Controls;
+
+namespace Peltetra.Desktop;
+
+public partial class MainWindow : Window
+{
+}
