@@ -39,7 +39,7 @@ namespace Peltetra.Desktop
         /// Aşırı mola süresi aşımı uyarısını (ExcessiveUsage) yapılandıran constructor.
         /// </summary>
         public AlertNotificationWindow(MainWindow mainWindow, string appName, TimeSpan duration)
-            : this(mainWindow, appName, ActivityTrackerService.FormatDuration((int)duration.TotalSeconds),
+            : this(mainWindow, appName, MainWindow.FormatDuration((int)duration.TotalSeconds),
                   AlertKind.ExcessiveUsage, "⏰", LocalizationService.T("alert.break_time_title"),
                   LocalizationService.T("alert.active_app_sub"), LocalizationService.T("alert.continuous_sub"))
         {

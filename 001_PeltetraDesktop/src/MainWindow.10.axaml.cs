@@ -24,6 +24,11 @@ public partial class MainWindow : Window
     public MainWindow()
     {
         InitializeComponent();
+        _session = new Peltetra.Auth.SessionService(LoadAuthOptions());
+        _blockerService = new Services.DistractionBlockerService();
+        _sessionTimer = new Avalonia.Threading.DispatcherTimer { Interval = System.TimeSpan.FromSeconds(1) };
+        _sessionTimer.Tick += OnSessionTimerTick;
+        _sections = BuildSections();
         Opened += OnOpened;
     }
 

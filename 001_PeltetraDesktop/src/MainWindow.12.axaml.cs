@@ -11,7 +11,7 @@ namespace Peltetra.Desktop;
 
 public partial class MainWindow : Window
 {
-    private class XamlViewBuilders
+    private partial class XamlViewBuilders
     {
         // Project header card: title, status badge and creation date, with the open/focus buttons on the right.
         public static object BuildContent(IServiceProvider serviceProvider)

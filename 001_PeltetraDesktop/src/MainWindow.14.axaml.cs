@@ -7,9 +7,7 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Interactivity;
 using Peltetra.Auth;
-using Peltetra.Desktop.ViewModels;
 using Peltetra.Infrastructure;
-using Peltetra.Infrastructure.Persistence;
 using System;
 using System.Text.Json;
 

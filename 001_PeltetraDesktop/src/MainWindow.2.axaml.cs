@@ -5,13 +5,7 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using Peltetra.Application.Interfaces;
-using Peltetra.Desktop.ViewModels;
 using Peltetra.Infrastructure.Data;
-using Peltetra.Infrastructure.Repositories;
-using TaskItem = Peltetra.Application.Interfaces.TaskItem;
-using TaskItemPriority = Peltetra.Application.Interfaces.TaskItemPriority;
-using TaskItemStatus = Peltetra.Application.Interfaces.TaskItemStatus;
 
 namespace Peltetra.Desktop
 {

@@ -52,12 +52,4 @@ public sealed record ProjectRow(
     string CreatedText,
     string DetailLabel,
     string DeleteLabel);
-
-public sealed record TaskRow(
-    int Id,
-    string Title,
-    string ProjectName,
-    bool IsCompleted,
-    string CreatedText,
-    string DeleteLabel);
 }

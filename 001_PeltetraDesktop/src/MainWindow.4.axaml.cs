@@ -2,7 +2,6 @@ using Peltetra.Domain;
 using Peltetra.Domain.Entities;
 using Peltetra.Auth;
 using Peltetra.Infrastructure.Data;
-using Peltetra.Infrastructure.Integrations;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Media;

@@ -5,7 +5,6 @@ using Microsoft.EntityFrameworkCore;
 using Peltetra.Domain.Entities;
 using Peltetra.Infrastructure.Data;
 using Peltetra.Auth;
-using Peltetra.Desktop.Models;
 using Peltetra.Desktop.Services;
 using System;
 using System.Linq;
@@ -45,7 +44,7 @@ public partial class MainWindow : Avalonia.Controls.Window
             using var http = new HttpClient();
             http.DefaultRequestHeaders.Add("Authorization", $"Bearer {integration.ApiKey}");
             http.DefaultRequestHeaders.Add("User-Agent", "Peltetra-App");
-            var response = await http.GetAsync($"https://api.github.com/repos/{fullName}/issues?state=open&per_page=50");
+            var response = await http.GetAsync($"{GitHubApiBase(integration)}/repos/{fullName}/issues?state=open&per_page=50");
             var json = await response.Content.ReadAsStringAsync();
             if (!response.IsSuccessStatusCode)
             {

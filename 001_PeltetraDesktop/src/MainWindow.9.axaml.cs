@@ -47,6 +47,19 @@ public partial class MainWindow : Window // 宣告主視窗類別
                         IsCompleted = taskWindow.SelectedTask.IsCompleted, // 綁定完成狀態
                         ScheduledExecutionDate = taskWindow.SelectedTask.ScheduledExecutionDate // 綁定日期
                     };
+                    using (var db = new Peltetra.Infrastructure.Data.AppDbContext()) // 開啟資料庫
+                    {
+                        db.TaskItems.Add(new Peltetra.Domain.Entities.TaskItem // 存為該專案的任務
+                        {
+                            Title = taskDto.Title, // 標題
+                            ProjectId = int.Parse(courseId), // 按鈕 Tag 的專案 ID
+                            IsCompleted = taskDto.IsCompleted, // 完成狀態
+                            Status = "Open", // 狀態
+                            Source = "Local", // 來源
+                            CreatedAt = DateTime.Now // 建立時間
+                        });
+                        await db.SaveChangesAsync(); // 儲存
+                    }
                     await UpdateCurrentView(); // 重新讀取畫面
                 }
             }

@@ -21,7 +21,7 @@ public partial class QuickReminderWindow : Window
     public QuickReminderWindow() { InitializeComponent(); }
 
     private TimePicker ReminderTimePickerControl =>
-        FindControl<TimePicker>("ReminderTimePicker")!;
+        this.FindControl<TimePicker>("ReminderTimePicker")!;
 
     public QuickReminderWindow(bool newReminder)
     {

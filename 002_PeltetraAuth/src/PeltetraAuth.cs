@@ -385,7 +385,7 @@ public static class PeltetraAuth
         OpenBrowser(logoutUrl);
     }
 
-    private static void OpenBrowser(string url)
+    internal static void OpenBrowser(string url)
     {
         if (OperatingSystem.IsWindows())
         {

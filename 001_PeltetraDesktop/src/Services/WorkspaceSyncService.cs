@@ -52,10 +52,10 @@ public sealed class WorkspaceSyncService : IDisposable
         {
             var (activeMinutes, focusScore, topApp) = ComputeToday();
             var dto = new FocusSnapshotDto(
-                ActiveMinutes: activeMinutes,
+                FocusMinutes:  activeMinutes,
                 FocusScore:    focusScore,
-                TopApp:        null,
-                TopAppTier:    topApp);
+                CurrentGoal:   null,
+                CurrentApp:    topApp);
 
             var token = await _session.GetAccessTokenAsync(_cts.Token);
             await _client.PushSnapshotAsync(

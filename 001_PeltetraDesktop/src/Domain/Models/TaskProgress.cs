@@ -1,0 +1,6 @@
+namespace Peltetra.Domain.Models;
+
+public enum TaskProgress
+{
+    NotStarted
+}

@@ -1,0 +1,33 @@
+using System.Net.Http.Headers;
+using System.Net.Http.Json;
+using System.Text.Json;
+
+namespace Peltetra.Auth;
+
+/// <summary>
+/// The API's /me answer: who the caller is and what the caller has bought.
+/// </summary>
+public record MeResponse(string UserId, string? Email, string? Name, string Plan, IReadOnlyList<string>? Entitlements);
+
+/// <summary>
+/// Account calls of the Peltetra API. A non-success status returns null.
+/// </summary>
+public sealed class AccountApiClient
+{
+    private static readonly JsonSerializerOptions _json = new(JsonSerializerDefaults.Web);
+
+    /// <summary>GET /me</summary>
+    public async Task<MeResponse?> GetMeAsync(string baseUrl, string? token, string? devSub, CancellationToken ct = default)
+    {
+        using var http = new HttpClient();
+        using var msg = new HttpRequestMessage(HttpMethod.Get, baseUrl + "/me");
+        // Same rule as WorkspaceApiClient: a bearer token wins over the test header.
+        if (!string.IsNullOrEmpty(token))
+            msg.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
+        else if (!string.IsNullOrEmpty(devSub))
+            msg.Headers.Add("X-Peltetra-Test-Sub", devSub);
+        using var resp = await http.SendAsync(msg, ct);
+        if (!resp.IsSuccessStatusCode) return null;
+        return await resp.Content.ReadFromJsonAsync<MeResponse>(_json, ct);
+    }
+}
