@@ -28,6 +28,8 @@ public class App : Application
         {
             desktop.MainWindow = new MainWindow();
             SetupTrayIcon(desktop);
+            // Samples the foreground app from here until Quit; it runs MediaPlaybackMonitor itself.
+            Peltetra.Infrastructure.Services.FocusTracker.Start();
         }
 
         base.OnFrameworkInitializationCompleted();
@@ -115,6 +117,7 @@ public class App : Application
         // Set before Shutdown, so code that runs while the windows close already sees IsQuitting
         // as true.
         _isQuitting = true;
+        Peltetra.Infrastructure.Services.FocusTracker.Stop();
         // Disposing removes the tray entry. Clearing the field makes a second Quit skip the
         // dispose.
         _trayIcon?.Dispose();

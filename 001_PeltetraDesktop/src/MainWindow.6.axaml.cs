@@ -20,17 +20,17 @@ namespace Peltetra.Desktop {
                 Border border = new Border();
                 border.Name = "border";
                 nameScope?.Register("border", border);
-                border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
+                border.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty), BindingPriority.Template);
                 // Template priority keeps this fixed radius at the same precedence as values
                 // applied by a control template, rather than as a local value.
                 border.SetValue(Border.CornerRadiusProperty, new CornerRadius(6), BindingPriority.Template);
-                border.Bind(Decorator.PaddingProperty, new TemplateBinding(TemplatedControl.PaddingProperty));
+                border.Bind(Decorator.PaddingProperty, new TemplateBinding(TemplatedControl.PaddingProperty), BindingPriority.Template);
 
                 ContentPresenter contentPresenter = new ContentPresenter();
                 border.Child = contentPresenter;
                 contentPresenter.Name = "contentPresenter";
                 nameScope?.Register("contentPresenter", contentPresenter);
-                contentPresenter.Bind(ContentPresenter.ContentProperty, new TemplateBinding(ContentControl.ContentProperty));
+                contentPresenter.Bind(ContentPresenter.ContentProperty, new TemplateBinding(ContentControl.ContentProperty), BindingPriority.Template);
                 // Content is always centred here; unlike the button template, the templated
                 // control's content alignment properties are ignored.
                 contentPresenter.SetValue(Layoutable.HorizontalAlignmentProperty, HorizontalAlignment.Center, BindingPriority.Template);
@@ -47,22 +47,22 @@ namespace Peltetra.Desktop {
                 Border buttonBorder = new Border();
                 buttonBorder.Name = "ButtonBorder";
                 nameScope?.Register("ButtonBorder", buttonBorder);
-                buttonBorder.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty));
-                buttonBorder.Bind(Border.BorderBrushProperty, new TemplateBinding(TemplatedControl.BorderBrushProperty));
-                buttonBorder.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty));
-                buttonBorder.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty));
-                buttonBorder.Bind(Decorator.PaddingProperty, new TemplateBinding(TemplatedControl.PaddingProperty));
+                buttonBorder.Bind(Border.BackgroundProperty, new TemplateBinding(TemplatedControl.BackgroundProperty), BindingPriority.Template);
+                buttonBorder.Bind(Border.BorderBrushProperty, new TemplateBinding(TemplatedControl.BorderBrushProperty), BindingPriority.Template);
+                buttonBorder.Bind(Border.BorderThicknessProperty, new TemplateBinding(TemplatedControl.BorderThicknessProperty), BindingPriority.Template);
+                buttonBorder.Bind(Border.CornerRadiusProperty, new TemplateBinding(TemplatedControl.CornerRadiusProperty), BindingPriority.Template);
+                buttonBorder.Bind(Decorator.PaddingProperty, new TemplateBinding(TemplatedControl.PaddingProperty), BindingPriority.Template);
 
                 ContentPresenter buttonContent = new ContentPresenter();
                 buttonBorder.Child = buttonContent;
                 buttonContent.Name = "ButtonContent";
                 nameScope?.Register("ButtonContent", buttonContent);
-                buttonContent.Bind(ContentPresenter.ContentProperty, new TemplateBinding(ContentControl.ContentProperty));
-                buttonContent.Bind(Layoutable.HorizontalAlignmentProperty, new TemplateBinding(ContentControl.HorizontalContentAlignmentProperty));
-                buttonContent.Bind(Layoutable.VerticalAlignmentProperty, new TemplateBinding(ContentControl.VerticalContentAlignmentProperty));
+                buttonContent.Bind(ContentPresenter.ContentProperty, new TemplateBinding(ContentControl.ContentProperty), BindingPriority.Template);
+                buttonContent.Bind(Layoutable.HorizontalAlignmentProperty, new TemplateBinding(ContentControl.HorizontalContentAlignmentProperty), BindingPriority.Template);
+                buttonContent.Bind(Layoutable.VerticalAlignmentProperty, new TemplateBinding(ContentControl.VerticalContentAlignmentProperty), BindingPriority.Template);
                 // Setting the inherited text foreground lets text inside arbitrary content take
                 // the button's Foreground.
-                buttonContent.Bind(TextElement.ForegroundProperty, new TemplateBinding(TemplatedControl.ForegroundProperty));
+                buttonContent.Bind(TextElement.ForegroundProperty, new TemplateBinding(TemplatedControl.ForegroundProperty), BindingPriority.Template);
                 return buttonBorder;
             }
 

@@ -21,18 +21,17 @@ public partial class MainWindow : Window
 {
     private async Task LoadIntegrationsAsync()
     {
-        using (var db = new AppDbContext())
-        {
-            IntegrationsList.ItemsSource = db.Integrations
-                .OrderBy(i => i.Name)
-                .ToList()
-                .Select(i => new IntegrationRow(i.Id, i.Name, i.ServiceType,
-                    i.LastSyncAt?.ToString("g") ?? T("integrations.not_connected"), T("common.delete_btn")))
-                .ToList();
-        }
-
+        // The remote lists load first, so the rows show the sync time they just recorded.
         if (!_integrationReposLoaded)
             await LoadRemoteProjectsAsync();
+
+        using var db = new AppDbContext();
+        IntegrationsList.ItemsSource = db.Integrations
+            .OrderBy(i => i.Name)
+            .ToList()
+            .Select(i => new IntegrationRow(i.Id, i.Name, i.ServiceType,
+                i.LastSyncAt?.ToString("g") ?? T("integrations.not_connected"), T("common.delete_btn")))
+            .ToList();
     }
 
     private void AddIntegration_Click(object? sender, RoutedEventArgs e)
@@ -160,7 +159,7 @@ public partial class MainWindow : Window
     private static string GitHubApiBase(Integration integration) =>
         string.IsNullOrWhiteSpace(integration.BaseUrl) ? "https://api.github.com" : integration.BaseUrl.TrimEnd('/');
 
-    private static string BuildGitHubErrorMessage(HttpStatusCode status, string body) => status switch
+    internal static string BuildGitHubErrorMessage(HttpStatusCode status, string body) => status switch
     {
         HttpStatusCode.Unauthorized => T("integrations.github_error_bad_credentials"),
         HttpStatusCode.Forbidden => T("integrations.github_error_forbidden"),

@@ -78,6 +78,7 @@ public partial class MainWindow : Window
         {
             ApplyLocalization();
             _reminderService.Start();
+            StartAccount();
             ScheduleReloadData();
         };
         return sections;
@@ -251,6 +252,7 @@ public partial class MainWindow : Window
                 break;
             case "nav.tasks":
                 LoadTasks();
+                LoadDailyBreakdown();
                 break;
             case "nav.reports":
                 LoadReports();

@@ -23,8 +23,8 @@ public partial class TaskDetailWindow : Window
     {
         InitializeComponent();
         TitleInput.Text = title;
-        TitleLabel.Text = LocalizationService.T("tasks.title_label");
-        TargetFocusLabel.Text = LocalizationService.T("dashboard.daily_goal");
+        TitleLabel.Text = LocalizationService.T("setup.task");
+        TargetFocusLabel.Text = $"{LocalizationService.T("setup.work")} ({LocalizationService.T("time.min")})";
         CancelBtn.Content = LocalizationService.T("common.cancel");
         ConfirmBtn.Content = LocalizationService.T("common.add");
     }

@@ -8,6 +8,7 @@ public class PersistedSession
     public string AccessToken { get; set; } = "";
     public string? RefreshToken { get; set; }
     public DateTimeOffset AccessTokenExpiresAtUtc { get; set; }
+    public string? IdToken { get; set; }
 
     /// <summary>
     /// Maps a token endpoint answer to a session. A refresh answer may omit the refresh token, so
@@ -20,6 +21,7 @@ public class PersistedSession
             AccessToken = tokens.access_token ?? "",
             RefreshToken = string.IsNullOrEmpty(tokens.refresh_token) ? currentRefreshToken : tokens.refresh_token,
             AccessTokenExpiresAtUtc = DateTimeOffset.UtcNow.AddSeconds(tokens.expires_in),
+            IdToken = tokens.id_token,
         };
     }
 }

@@ -21,7 +21,8 @@ public static class TestApp
     internal static void UseTemporaryHome()
     {
         var home = Directory.CreateTempSubdirectory("peltetra-tests-").FullName;
-        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(home, "data"));
-        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, "config"));
+        // .NET names these folders only once they exist.
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Directory.CreateDirectory(Path.Combine(home, "data")).FullName);
+        Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Directory.CreateDirectory(Path.Combine(home, "config")).FullName);
     }
 }

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Peltetra.Auth;
+using Peltetra.Domain.Entities;
 using Peltetra.Infrastructure.Data;
 using System.Threading;
 
@@ -82,17 +84,7 @@ public sealed class WorkspaceSyncService : IDisposable
                 .Where(r => r.StartTime >= today && !r.IsIdle)
                 .ToList();
 
-            // The sum is truncated to whole minutes, so 359 seconds gives 5.
-            int activeMinutes = (int)(usage.Sum(r => r.DurationSeconds) / 60.0);
-            int focusSeconds  = usage.Where(r => r.AppCategory == "Focus")
-                                       .Sum(r => r.DurationSeconds);
-
-            // The divisor uses truncated minutes, so focus time can exceed it. For example, 150
-            // focus seconds over 2 minutes gives 125, which is capped to 100. Zero minutes yields
-            // 0 instead of dividing by zero.
-            int focusScore = activeMinutes > 0
-                ? Math.Min(100, (int)(focusSeconds / (activeMinutes * 60.0) * 100))
-                : 0;
+            var (activeMinutes, focusScore) = ScoreOf(usage);
 
             // This is null when there are no focus records. On a tie, the first group encountered
             // wins.
@@ -109,6 +101,26 @@ public sealed class WorkspaceSyncService : IDisposable
             // A failed read still lets the push send an all-zero snapshot.
             return (0, 0, null);
         }
+    }
+
+    /// <summary>
+    /// The active minutes and focus score of non-idle records; the reports draw the same score.
+    /// </summary>
+    internal static (int activeMinutes, int focusScore) ScoreOf(IReadOnlyCollection<AppUsageRecord> usage)
+    {
+        // The sum is truncated to whole minutes, so 359 seconds gives 5.
+        int activeMinutes = (int)(usage.Sum(r => r.DurationSeconds) / 60.0);
+        int focusSeconds  = usage.Where(r => r.AppCategory == "Focus")
+                                   .Sum(r => r.DurationSeconds);
+
+        // The divisor uses truncated minutes, so focus time can exceed it. For example, 150
+        // focus seconds over 2 minutes gives 125, which is capped to 100. Zero minutes yields
+        // 0 instead of dividing by zero.
+        int focusScore = activeMinutes > 0
+            ? Math.Min(100, (int)(focusSeconds / (activeMinutes * 60.0) * 100))
+            : 0;
+
+        return (activeMinutes, focusScore);
     }
 
     public void Dispose() => Stop();
