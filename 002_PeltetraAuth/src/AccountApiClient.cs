@@ -1,4 +1,3 @@
-using System.Net.Http.Headers;
 using System.Net.Http.Json;
 using System.Text.Json;
 
@@ -20,12 +19,7 @@ public sealed class AccountApiClient
     public async Task<MeResponse?> GetMeAsync(string baseUrl, string? token, string? devSub, CancellationToken ct = default)
     {
         using var http = new HttpClient();
-        using var msg = new HttpRequestMessage(HttpMethod.Get, baseUrl + "/me");
-        // Same rule as WorkspaceApiClient: a bearer token wins over the test header.
-        if (!string.IsNullOrEmpty(token))
-            msg.Headers.Authorization = new AuthenticationHeaderValue("Bearer", token);
-        else if (!string.IsNullOrEmpty(devSub))
-            msg.Headers.Add("X-Peltetra-Test-Sub", devSub);
+        using var msg = WorkspaceApiClient.Req(HttpMethod.Get, baseUrl + "/me", token, devSub);
         using var resp = await http.SendAsync(msg, ct);
         if (!resp.IsSuccessStatusCode) return null;
         return await resp.Content.ReadFromJsonAsync<MeResponse>(_json, ct);

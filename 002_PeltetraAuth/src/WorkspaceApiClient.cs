@@ -21,7 +21,7 @@ public sealed class WorkspaceApiClient
     /// A bearer token takes priority over the test header, and the two are never sent together.
     /// With neither, the request goes out unauthenticated.
     /// </summary>
-    private static HttpRequestMessage Req(HttpMethod method, string url, string? token, string? devSub)
+    internal static HttpRequestMessage Req(HttpMethod method, string url, string? token, string? devSub)
     {
         var msg = new HttpRequestMessage(method, url);
         if (!string.IsNullOrEmpty(token))
@@ -31,7 +31,7 @@ public sealed class WorkspaceApiClient
         return msg;
     }
 
-    private static HttpRequestMessage ReqJson<T>(HttpMethod method, string url, string? token, string? devSub, T body)
+    internal static HttpRequestMessage ReqJson<T>(HttpMethod method, string url, string? token, string? devSub, T body)
     {
         var msg = Req(method, url, token, devSub);
         // Web defaults serialize camelCase names, which is what the anonymous bodies below depend
