@@ -8,12 +8,10 @@ public sealed class SessionServiceTests : StubServerTest
 {
     private readonly string _folder = "PeltetraTest-" + Guid.NewGuid().ToString("N");
 
-    public SessionServiceTests() => TokenSecureStoreTests.AppData();
-
     public override async Task DisposeAsync()
     {
         await base.DisposeAsync();
-        var root = Path.Combine(TokenSecureStoreTests.AppData(), _folder);
+        var root = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), _folder);
         if (Directory.Exists(root))
             Directory.Delete(root, true);
     }

@@ -6,16 +6,7 @@ namespace Peltetra.Tests.Auth;
 public sealed class TokenSecureStoreTests : IDisposable
 {
     private readonly string _folder = "PeltetraTest-" + Guid.NewGuid().ToString("N");
-    private string Root => Path.Combine(AppData(), _folder);
-
-    /// <summary>
-    /// LocalApplicationData, created first: GetFolderPath answers "" for a missing folder, and
-    /// TokenSecureStore would then write relative to the working directory.
-    /// </summary>
-    internal static string AppData() =>
-        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create);
-
-    public TokenSecureStoreTests() => AppData();
+    private string Root => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), _folder);
 
     public void Dispose() => Directory.Delete(Root, recursive: true);
 
