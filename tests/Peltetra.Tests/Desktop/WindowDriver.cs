@@ -40,6 +40,14 @@ internal static class WindowDriver
 
     public static void Click(Window window, string name) => Click(Get<Button>(window, name));
 
+    /// <summary>Calls a window's private handler as its control would, with that control as sender.</summary>
+    public static void Invoke(MainWindow window, string handler, Control? sender)
+    {
+        window.GetType().GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
+            .Invoke(window, handler == "OnSessionTimerTick" ? new object?[] { null, EventArgs.Empty } : new object?[] { sender, null });
+        Dispatcher.UIThread.RunJobs();
+    }
+
     /// <summary>Runs the dispatcher until the condition holds (awaited HTTP and database calls).</summary>
     public static async Task Until(Func<bool> condition, int seconds = 10)
     {

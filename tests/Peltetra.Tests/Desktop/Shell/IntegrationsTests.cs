@@ -35,9 +35,7 @@ public class IntegrationsTests : StubServerTest
         await Until(() => Rows<object>(window, "GitHubReposList").Count == 2);
         Assert.Equal("GitHub", Assert.Single(Rows<MainWindow.IntegrationRow>(window, "IntegrationsList")).ServiceType);
 
-        var import = new Button { Tag = "demo-org/focus-timer" };
-        window.GetType().GetMethod("OpenGitHubIssues_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
-            .Invoke(window, new object?[] { import, null });
+        Invoke(window, "OpenGitHubIssues_Click", new Button { Tag = "demo-org/focus-timer" });
         await Until(() => { using var db = new AppDbContext(); return db.TaskItems.Count() == 2; });
         using var check = new AppDbContext();
         Assert.Equal("demo-org/focus-timer", check.Projects.Single().RemoteId);
@@ -52,8 +50,7 @@ public class IntegrationsTests : StubServerTest
         var row = Rows<MainWindow.IntegrationRow>(window, "IntegrationsList")[0];
         Assert.Empty(Rows<object>(window, "GitHubReposList"));
 
-        window.GetType().GetMethod("DeleteIntegration_Click", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
-            .Invoke(window, new object?[] { new Button { Tag = row.Id }, null });
+        Invoke(window, "DeleteIntegration_Click", new Button { Tag = row.Id });
         await Until(() => Rows<MainWindow.IntegrationRow>(window, "IntegrationsList").Count == 0);
     }
 
@@ -64,8 +61,7 @@ public class IntegrationsTests : StubServerTest
         AddIntegration(window, 1, "jira-stub-token", Url + "/jira", "alice@example.test");
         await Until(() => Rows<object>(window, "JiraProjectsList").Count == 2);
 
-        window.GetType().GetMethod("OnImportJiraIssues", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
-            .Invoke(window, new object?[] { new Button { Tag = "PEL" }, null });
+        Invoke(window, "OnImportJiraIssues", new Button { Tag = "PEL" });
         await Until(() => { using var db = new AppDbContext(); return db.TaskItems.Count() == 2; });
         using var check = new AppDbContext();
         Assert.Equal(new[] { "In Progress", "To Do" }, check.TaskItems.Select(t => t.Status).OrderBy(s => s).ToArray());

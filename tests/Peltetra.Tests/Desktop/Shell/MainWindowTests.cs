@@ -182,11 +182,4 @@ public class MainWindowTests
         Assert.Equal(LocalizationService.T("integrations.github_error_forbidden"), MainWindow.BuildGitHubErrorMessage(HttpStatusCode.Forbidden, ""));
         Assert.Equal(string.Format(LocalizationService.T("integrations.github_error_status"), 500), MainWindow.BuildGitHubErrorMessage(HttpStatusCode.InternalServerError, ""));
     }
-
-    private static void Invoke(MainWindow window, string handler, Control? sender)
-    {
-        window.GetType().GetMethod(handler, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)!
-            .Invoke(window, handler == "OnSessionTimerTick" ? new object?[] { null, EventArgs.Empty } : new object?[] { sender, null });
-        Dispatcher.UIThread.RunJobs();
-    }
 }
