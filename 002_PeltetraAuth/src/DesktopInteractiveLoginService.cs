@@ -9,8 +9,8 @@ public sealed class DesktopInteractiveLoginService
     private static readonly TimeSpan LoginTimeout = TimeSpan.FromMinutes(5);
 
     /// <summary>
-    /// Opens the login page, waits for the redirect and exchanges the code. The exchange stores the
-    /// tokens with DPAPI, which only Windows has: elsewhere it yields nothing and this throws.
+    /// Opens the login page, waits for the redirect and exchanges the code (the exchange also stores
+    /// the tokens through <see cref="Secrets"/>).
     /// </summary>
     public Task<PersistedSession> LoginAsync(AuthOptions options, CancellationToken ct = default)
     {
@@ -35,8 +35,7 @@ public sealed class DesktopInteractiveLoginService
                 throw new InvalidOperationException($"Sign-in failed: {error ?? "no authorization code"}.");
 
             var tokens = PeltetraAuth.ExchangeCodeForTokens(code)
-                ?? throw new InvalidOperationException(
-                    "Sign-in failed: the token exchange returned nothing (it stores tokens with DPAPI, which only Windows has).");
+                ?? throw new InvalidOperationException("Sign-in failed: the token exchange returned nothing.");
             return PersistedSession.FromTokenResponse(tokens);
         }, ct);
     }

@@ -23,20 +23,10 @@ var (code, error) = await waiting;
 Show("WaitForCodeFlow", new { code, error });
 Show("page shown to the browser", page.ReplaceLineEndings(""));
 
+// The exchange also keeps the tokens through Secrets (DPAPI; off Windows, stubs/ProtectedData).
 var tokens = PeltetraAuth.ExchangeCodeForTokens(code);
 Show("ExchangeCodeForTokens", tokens);
 var (idToken, accessToken) = (tokens?.id_token, tokens?.access_token);
-if (tokens == null)
-{
-    // The exchange keeps the tokens with DPAPI, which only Windows has, so elsewhere it returns
-    // null. The library's OIDC sign-in gives the tokens instead.
-    Task<string>? browsing = null;
-    var session = await new OidcInteractiveLoginService(url => browsing = Browse(url))
-        .LoginAsync(new AuthOptions { Authority = auth, ClientId = ClientId, RedirectUri = RedirectUri });
-    await browsing!;
-    Show("OidcInteractiveLoginService.LoginAsync", session);
-    (idToken, accessToken) = (session.IdToken, session.AccessToken);
-}
 
 Show("GetEmailFromIdToken", PeltetraAuth.GetEmailFromIdToken(idToken));
 Show("CognitoSub.GetCognitoSubAsync", await CognitoSub.GetCognitoSubAsync(browser, accessToken!));
