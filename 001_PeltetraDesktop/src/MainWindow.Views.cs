@@ -200,7 +200,7 @@ public partial class MainWindow : Window
 
     /// <summary>
     /// The last seven days, today included: each day's focus score, the week's categories and top
-    /// apps, and the day breakdown.
+    /// apps.
     /// </summary>
     private void LoadReports()
     {
@@ -239,8 +239,6 @@ public partial class MainWindow : Window
             .Take(TopCount)
             .Select((a, i) => new WeeklyAppRow($"#{i + 1}", a.App, FormatDuration(a.Seconds)))
             .ToList();
-
-        LoadDailyBreakdown();
     }
 
     /// <summary>
@@ -284,9 +282,7 @@ public partial class MainWindow : Window
     private void OnCalendarDayChanged(object? s, SelectionChangedEventArgs e) => ScheduleReloadData();
 
     /// <summary>
-    /// A day's focus score as WorkspaceSyncService.ComputeToday computes today's from the day's
-    /// non-idle records: their Focus seconds against their whole active minutes, capped at 100,
-    /// and 0 without a whole minute.
+    /// The last ReportDays days, today last.
     /// </summary>
     private static List<DateTime> ReportDaysEndingToday() =>
         Enumerable.Range(1 - ReportDays, ReportDays).Select(i => DateTime.Today.AddDays(i)).ToList();

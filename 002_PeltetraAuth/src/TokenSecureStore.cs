@@ -19,7 +19,7 @@ public sealed class TokenSecureStore : ITokenSecureStore
     public TokenSecureStore(string? appFolderName = null)
     {
         var root = System.IO.Path.Combine(
-            System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData),
+            System.Environment.GetFolderPath(System.Environment.SpecialFolder.LocalApplicationData, System.Environment.SpecialFolderOption.Create),
             appFolderName ?? "Peltetra");
         // The folder is created in the constructor, so SaveAsync can write without checking that
         // it exists.

@@ -5,7 +5,7 @@
 namespace Peltetra.Stubs;
 
 internal sealed record PlanBody(string? Plan, List<string>? Entitlements);
-internal sealed record OrgBody(string? Name, string? Plan);
+internal sealed record OrgBody(string? Name);
 internal sealed record SnapshotBody(int FocusMinutes, int FocusScore, string? CurrentGoal, string? CurrentApp);
 internal sealed record InviteBody(string? Email, string? Role);
 internal sealed record DepartmentBody(string? Name);
@@ -43,7 +43,8 @@ internal static class ApiRoutes
         app.MapPost("/organizations", (OrgBody b, HttpRequest req) => AsCaller(s, req, u =>
         {
             if (string.IsNullOrWhiteSpace(b.Name)) return Results.BadRequest();
-            var o = new Org { Id = s.NextId++, Name = b.Name.Trim(), Plan = string.IsNullOrWhiteSpace(b.Plan) ? "free" : b.Plan };
+            // The plan is the caller's purchase, not what the request names.
+            var o = new Org { Id = s.NextId++, Name = b.Name.Trim(), Plan = s.PurchaseOf(u.Sub).Plan };
             o.Members.Add(new Member(u.Sub, "owner", null));
             s.Orgs.Add(o);
             return Results.Json(Summary(o, u.Sub));

@@ -1084,6 +1084,6 @@ public static class LocalizationService
     /// </summary>
     private static string GetSettingsPath() =>
         Path.Combine(
-            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
+            Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.Create),
             "Peltetra", "settings.json");
 }

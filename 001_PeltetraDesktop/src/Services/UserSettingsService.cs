@@ -107,5 +107,5 @@ public static class UserSettingsService
     }
 
     private static string GetPath() =>
-        Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData), "Peltetra", "user_settings.json");
+        Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData, System.Environment.SpecialFolderOption.Create), "Peltetra", "user_settings.json");
 }

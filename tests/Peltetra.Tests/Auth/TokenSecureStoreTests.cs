@@ -38,3 +38,29 @@ public sealed class TokenSecureStoreTests : IDisposable
         Assert.Null(await store.LoadAsync());
     }
 }
+
+/// <summary>Points the process's data folder at a new profile's, so it runs in the non-parallel collection.</summary>
+[Collection("PeltetraAuth")]
+public sealed class TokenSecureStoreNewProfileTests
+{
+    [Fact]
+    public async Task NewProfile_SessionLiesUnderTheCreatedDataFolder_AndIsLoadedAgain()
+    {
+        var data = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+        var profile = Path.Combine(Path.GetTempPath(), "peltetra-new-profile-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(profile, "share"));
+        try
+        {
+            await new TokenSecureStore().SaveAsync(new PersistedSession { AccessToken = "at" });
+
+            Assert.Equal("at", (await new TokenSecureStore().LoadAsync())?.AccessToken);
+            Assert.True(File.Exists(Path.Combine(profile, "share", "Peltetra", "session_store.dat")));
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", data);
+            if (Directory.Exists(profile))
+                Directory.Delete(profile, true);
+        }
+    }
+}

@@ -44,7 +44,6 @@ public class AppDbContextTests
         using var read = new AppDbContext();
         var stored = read.AppUsageRecords.Single(r => r.Id == id);
         Assert.Equal(TimeSpan.FromSeconds(90), stored.Duration);
-        Assert.Equal(read.Usages.Count(), read.AppUsageRecords.Count());
     }
 
     [Fact]

@@ -28,7 +28,8 @@ public class MainWindowTests
         window.ShowFromTray();
         Assert.True(window.IsVisible);
 
-        // Quitting is for good in this process, so the last test of the window does it.
+        // Quitting is for good in this process: IsQuitting stays set for the window tests after this
+        // one, and none of them relies on closing hiding the window.
         ((App)Application.Current!).Quit();
         window.Close();
         Assert.False(window.IsVisible);

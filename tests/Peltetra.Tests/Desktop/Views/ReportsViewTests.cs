@@ -13,8 +13,12 @@ public class ReportsViewTests
     private static List<MainWindow.ScoreTrendRow> Trend(MainWindow window) =>
         WindowDriver.Rows<MainWindow.ScoreTrendRow>(window, "ScoreTrendList");
 
-    private static List<MainWindow.DailyBreakdownRow> Days(MainWindow window) =>
-        WindowDriver.Rows<MainWindow.DailyBreakdownRow>(window, "DailyBreakdownList");
+    /// <summary>The day breakdown lies in the Tasks section, which loads it.</summary>
+    private static List<MainWindow.DailyBreakdownRow> Days(MainWindow window)
+    {
+        WindowDriver.Show(window, "nav.tasks");
+        return WindowDriver.Rows<MainWindow.DailyBreakdownRow>(window, "DailyBreakdownList");
+    }
 
     [AvaloniaFact]
     public void Reports_show_the_weeks_scores_categories_top_apps_and_days()
