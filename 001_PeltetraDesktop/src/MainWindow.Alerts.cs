@@ -221,7 +221,7 @@ public partial class MainWindow : Window
         {
             var combo = new ComboBox { MinWidth = 160 };
             foreach (var category in categories)
-                combo.Items.Add(new ComboBoxItem { Content = T("category." + category.DisplayName.ToLowerInvariant()), Tag = category.Id });
+                combo.Items.Add(new ComboBoxItem { Content = CategoryText(category.DisplayName), Tag = category.Id });
             combo.SelectedIndex = categories.FindIndex(c => c.Id == app.ParentId);
             _categoryRows.Add((app.Id, combo));
 

@@ -71,7 +71,6 @@ public partial class MainWindow : Window
         _editingNoteId = null;
         NoteInput.Text = string.Empty;
         AddNoteButton.Content = T("notes.add");
-        ScheduleReloadData();
     }
 
     private void OnEditNote(object? sender, RoutedEventArgs e)
@@ -93,6 +92,5 @@ public partial class MainWindow : Window
             NoteInput.Text = string.Empty;
             AddNoteButton.Content = T("notes.add");
         }
-        ScheduleReloadData();
     }
 }

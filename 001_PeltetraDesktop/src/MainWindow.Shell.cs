@@ -69,6 +69,7 @@ public partial class MainWindow : Window
         _reminderService.ReminderFired += message =>
             Dispatcher.UIThread.Post(() => new ReminderToastWindow(message).Show());
         _reminderService.RemindersChanged += () => Dispatcher.UIThread.Post(ScheduleReloadData);
+        _noteService.NotesChanged += ScheduleReloadData;
         LocalizationService.LanguageChanged += () =>
         {
             ApplyLocalization();
@@ -293,15 +294,8 @@ public partial class MainWindow : Window
     /// <summary>
     /// Seconds as "1h 5m", "25m" or "40s".
     /// </summary>
-    public static string FormatDuration(int totalSeconds)
-    {
-        var ts = TimeSpan.FromSeconds(Math.Max(0, totalSeconds));
-        if (ts.TotalHours >= 1)
-            return $"{(int)ts.TotalHours}h {ts.Minutes}m";
-        if (ts.TotalMinutes >= 1)
-            return $"{(int)ts.TotalMinutes}m";
-        return $"{ts.Seconds}s";
-    }
+    public static string FormatDuration(int totalSeconds) =>
+        totalSeconds < 60 ? $"{Math.Max(0, totalSeconds)}s" : FormatTime(totalSeconds);
 
     private void OpenExternal_Click(object? sender, RoutedEventArgs e)
     {

@@ -59,7 +59,6 @@ public partial class MainWindow : Window
         _sessionStartTime = DateTime.Now;
         _remainingSeconds = FocusMinutes * 60;
         _isPaused = false;
-        _blockerService.IsHardBlockEnabled = HardBlockCheck.IsChecked == true;
         _sessionTimer.Start();
         _miniTracker ??= new MiniTrackerWindow(this);
         _miniTracker.Show();

@@ -6,7 +6,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Templates;
 using Avalonia.Interactivity;
 using Avalonia.Media;
-using Avalonia.Media.Immutable;
 using Avalonia.Threading;
 using Peltetra.Auth;
 using Peltetra.Desktop.Services;
@@ -301,12 +300,12 @@ public partial class MainWindow : Window
             status = t("workspace.never_seen");
 
         return new PresenceRow(
-            HexBrush("#313244"),
+            Brush.Parse("#313244"),
             InitialOf(email),
-            HexBrush(m.IsActive ? "#A6E3A1" : "#45475A"),
+            Brush.Parse(m.IsActive ? "#A6E3A1" : "#45475A"),
             email,
             t(m.IsActive ? "workspace.active_now" : "workspace.offline"),
-            HexBrush(m.IsActive ? "#A6E3A1" : "#6C7086"),
+            Brush.Parse(m.IsActive ? "#A6E3A1" : "#6C7086"),
             status,
             m.TodayFocusScore?.ToString() ?? "–",
             ScoreInk(m.TodayFocusScore),
@@ -338,7 +337,7 @@ public partial class MainWindow : Window
         _ => LocalizationService.T("workspace.role_member"),
     };
 
-    private static IBrush RoleBrush(string role) => HexBrush(role switch
+    private static IBrush RoleBrush(string role) => Brush.Parse(role switch
     {
         "owner" => "#6B4FA0",
         "admin" => "#2F5F8F",
@@ -346,7 +345,7 @@ public partial class MainWindow : Window
     });
 
     /// <summary>The score circle's fill: green from 70, amber from 40, red below, grey without a score.</summary>
-    private static IBrush ScoreFill(int? score) => HexBrush(score switch
+    private static IBrush ScoreFill(int? score) => Brush.Parse(score switch
     {
         null => "#313244",
         >= 70 => "#2E6B3F",
@@ -355,15 +354,13 @@ public partial class MainWindow : Window
     });
 
     /// <summary>The score text's colour, on the same bands as <see cref="ScoreFill"/>.</summary>
-    private static IBrush ScoreInk(int? score) => HexBrush(score switch
+    private static IBrush ScoreInk(int? score) => Brush.Parse(score switch
     {
         null => "#6C7086",
         >= 70 => "#A6E3A1",
         >= 40 => "#FAB387",
         _ => "#F38BA8",
     });
-
-    private static IBrush HexBrush(string hex) => new ImmutableSolidColorBrush(Color.Parse(hex));
 
     // --- Workspace rows (each holds what its card binds) ---
 

@@ -1,5 +1,4 @@
 using System.Net.Http.Json;
-using System.Text.Json;
 
 namespace Peltetra.Auth;
 
@@ -13,8 +12,6 @@ public record MeResponse(string UserId, string? Email, string? Name, string Plan
 /// </summary>
 public sealed class AccountApiClient
 {
-    private static readonly JsonSerializerOptions _json = new(JsonSerializerDefaults.Web);
-
     /// <summary>GET /me</summary>
     public async Task<MeResponse?> GetMeAsync(string baseUrl, string? token, string? devSub, CancellationToken ct = default)
     {
@@ -22,6 +19,6 @@ public sealed class AccountApiClient
         using var msg = WorkspaceApiClient.Req(HttpMethod.Get, baseUrl + "/me", token, devSub);
         using var resp = await http.SendAsync(msg, ct);
         if (!resp.IsSuccessStatusCode) return null;
-        return await resp.Content.ReadFromJsonAsync<MeResponse>(_json, ct);
+        return await resp.Content.ReadFromJsonAsync<MeResponse>(ct);
     }
 }

@@ -86,8 +86,8 @@ internal static class ApiRoutes
             {
                 if (!o.Members.Any(m => m.Sub == invited.Sub)) o.Members.Add(new Member(invited.Sub, role, null));
             }
-            else if (!o.Invites.Any(i => string.Equals(i.Email, b.Email, StringComparison.OrdinalIgnoreCase)))
-                o.Invites.Add((b.Email, role));
+            else
+                o.Invites.Add(b.Email);
             return Results.Json(new { email = b.Email, role, joined = invited != null });
         }));
 

@@ -102,7 +102,7 @@ internal sealed class Org
     public string Name = "";
     public string Plan = "";
     public readonly List<Member> Members = new();
-    public readonly List<(string Email, string Role)> Invites = new();
+    public readonly HashSet<string> Invites = new(StringComparer.OrdinalIgnoreCase);
     public readonly List<(int Id, string Name)> Departments = new();
     public readonly List<Sprint> Sprints = new();
     /// <summary>One snapshot per user per local day; a later post that day replaces it.</summary>

@@ -1,4 +1,3 @@
-using System.Net.Http.Json;
 using Peltetra.Auth;
 using Xunit;
 
@@ -54,7 +53,7 @@ public sealed class SessionServiceTests : StubServerTest
         await session.SignInInteractiveAsync();
         Assert.False(session.HasEntitlement("email_reports"));
 
-        (await Http.PostAsJsonAsync($"{Url}/test/users/{SignInSub}/plan", new { plan = "pro", entitlements = new[] { "email_reports" } })).EnsureSuccessStatusCode();
+        await Grant(SignInSub);
         await session.RefreshEntitlementsAsync();
 
         Assert.Equal("pro", session.Plan);

@@ -1,3 +1,4 @@
+using System.Net.Http.Json;
 using Microsoft.AspNetCore.Builder;
 using Peltetra.Auth;
 using Peltetra.Stubs;
@@ -29,6 +30,10 @@ public abstract class StubServerTest : IAsyncLifetime
 
     /// <summary>Stands in for the browser: follows the authorize URL to the loopback redirect.</summary>
     protected static void FollowInBackground(string url) => _ = Http.GetAsync(url);
+
+    /// <summary>The test-only purchase: a paid plan with the e-mail reports.</summary>
+    protected async Task Grant(string sub) =>
+        (await Http.PostAsJsonAsync($"{Url}/test/users/{sub}/plan", new { plan = "pro", entitlements = new[] { "email_reports" } })).EnsureSuccessStatusCode();
 
     protected static string LoopbackRedirect() => $"http://127.0.0.1:{PeltetraAuthTests.FreePort()}/callback/";
 

@@ -40,7 +40,7 @@ public sealed class WorkspaceApiClientTests : StubServerTest
         Assert.Empty(await _api.GetMyOrgsAsync(Url, null, null));
         Assert.Null(await _api.CreateOrgAsync(Url, null, null, "X", "team"));
         Assert.False(await _api.PushSnapshotAsync(Url, null, null, 1, new FocusSnapshotDto(1, 1, null, null)));
-        // A bearer token wins over the header: a dead token is refused though the header names a user.
+        // With a token the client sends no test header: a dead token is refused though a user is named.
         Assert.Empty(await _api.GetMyOrgsAsync(Url, "dead-token", SignInSub));
         // A success without a sprint also gives null.
         var org = await _api.CreateOrgAsync(Url, null, SignInSub, "Team B", "team");

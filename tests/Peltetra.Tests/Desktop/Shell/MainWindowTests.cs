@@ -9,6 +9,7 @@ using Peltetra.Domain.Entities;
 using Peltetra.Infrastructure.Data;
 using Peltetra.Tests.Desktop.Data;
 using Xunit;
+using Peltetra.Tests.Desktop.Views;
 using static Peltetra.Tests.Desktop.WindowDriver;
 
 namespace Peltetra.Tests.Desktop.Shell;
@@ -43,15 +44,10 @@ public class MainWindowTests
         await Until(() => Get<TextBlock>(window, "ScoreLabel").Text == "No data");
         Assert.False(Get<StackPanel>(window, "CategoryPanel").IsVisible);
 
-        using (var db = new AppDbContext())
-        {
-            foreach (var (app, category) in new[] { ("editor", "Focus"), ("videos", "Distraction") })
-            {
-                var group = db.GetOrCreateAppGroup(app, category);
-                db.AppUsageRecords.Add(new AppUsageRecord { GroupId = group.Id, AppName = app, AppCategory = category, StartTime = DateTime.Today.AddMinutes(1), DurationSeconds = 1800 });
-            }
-            db.SaveChanges();
-        }
+        new ViewsData()
+            .Usage("editor", "Focus", DateTime.Today.AddMinutes(1), 1800)
+            .Usage("videos", "Distraction", DateTime.Today.AddMinutes(1), 1800)
+            .Save();
         Show(window, "nav.timer");
         Show(window, "nav.dashboard");
 

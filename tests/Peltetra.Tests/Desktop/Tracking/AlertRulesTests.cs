@@ -89,7 +89,7 @@ public class AlertRulesTests
             Sample(window, "a", 0);
             Sample(window, "b", 10);
             Sample(window, "a", 20);
-            // Both switches are more than two minutes old at 140 s: one switch, then two.
+            // Both switches are two minutes old or more at 140 s: one switch, then two.
             Sample(window, "b", 140);
             Sample(window, "a", 150);
             // Idle is no app: back to "a" after it is not a switch.

@@ -12,7 +12,7 @@ public class ButtonTemplateTests
     [AvaloniaFact]
     public async Task Action_small_and_link_buttons_draw_through_their_templates()
     {
-        new ViewsData().Save();
+        WindowDriver.ClearDatabase();
         var window = WindowDriver.Open();
         await WindowDriver.Until(() => WindowDriver.Get<ItemsControl>(window, "TopAppsList").ItemsSource != null);
 

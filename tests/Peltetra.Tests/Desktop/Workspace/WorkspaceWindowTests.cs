@@ -7,11 +7,11 @@ using Avalonia.Threading;
 using Peltetra.Auth;
 using Peltetra.Desktop;
 using Peltetra.Desktop.Services;
-using Peltetra.Domain.Entities;
-using Peltetra.Infrastructure.Data;
 using Peltetra.Tests.Auth;
 using Peltetra.Tests.Desktop.Data;
 using Xunit;
+using Peltetra.Tests.Desktop.Views;
+using static Peltetra.Desktop.Services.LocalizationService;
 using static Peltetra.Tests.Desktop.WindowDriver;
 
 namespace Peltetra.Tests.Desktop.Workspace;
@@ -28,8 +28,6 @@ public class WorkspaceWindowTests : StubServerTest
     private readonly WorkspaceApiClient _api = new();
 
     public WorkspaceWindowTests() => ClearDatabase();
-
-    private static string T(string key) => LocalizationService.T(key);
 
     /// <summary>
     /// Opens the window with its session pointed at the stand-in, as the given dev user (or signed
@@ -53,9 +51,6 @@ public class WorkspaceWindowTests : StubServerTest
         Assert.True(await _api.InviteMemberAsync(Url, null, SignInSub, org!.Id, "bob@example.test"));
         return org.Id;
     }
-
-    private async Task Grant(string sub) =>
-        (await Http.PostAsJsonAsync($"{Url}/test/users/{sub}/plan", new { plan = "pro", entitlements = new[] { "email_reports" } })).EnsureSuccessStatusCode();
 
     private async Task<int> MailCount(string sub)
     {
@@ -149,15 +144,10 @@ public class WorkspaceWindowTests : StubServerTest
     [AvaloniaFact]
     public async Task Once_the_organization_is_known_the_window_pushes_todays_snapshot()
     {
-        using (var db = new AppDbContext())
-        {
-            foreach (var (app, category, seconds) in new[] { ("editor", "Focus", 1800), ("videos", "Distraction", 600) })
-            {
-                var group = db.GetOrCreateAppGroup(app, category);
-                db.AppUsageRecords.Add(new AppUsageRecord { GroupId = group.Id, AppName = app, AppCategory = category, StartTime = DateTime.Today.AddMinutes(1), DurationSeconds = seconds });
-            }
-            db.SaveChanges();
-        }
+        new ViewsData()
+            .Usage("editor", "Focus", DateTime.Today.AddMinutes(1), 1800)
+            .Usage("videos", "Distraction", DateTime.Today.AddMinutes(1), 600)
+            .Save();
         var orgId = await TeamOfAliceAndBobAsync();
 
         OpenAs(SignInSub, "nav.settings");
@@ -219,7 +209,7 @@ public class WorkspaceWindowTests : StubServerTest
         await Grant(Bob);
         await session.RefreshEntitlementsAsync();
         _ = WeeklyReportScheduler.RunAsync(session, new ReportEmailApiClient(), cts.Token);
-        await UntilAsync(() => Task.FromResult(!ReportDue || UserSettingsService.WeeklyReportLastSentWeek > DateTime.MinValue));
+        await Until(() => !ReportDue || UserSettingsService.WeeklyReportLastSentWeek > DateTime.MinValue);
         Assert.Equal(ReportDue ? 1 : 0, await MailCount(Bob));
         // A second start in the same week finds the week marked as sent.
         _ = WeeklyReportScheduler.RunAsync(session, new ReportEmailApiClient(), cts.Token);
