@@ -121,11 +121,12 @@ namespace Peltetra.Desktop
             var workingArea = screen.WorkingArea;
             var double_scaling = screen.Scaling;
 
-            // WorkingArea is divided by the scaling factor, and Width comes from the markup. At
-            // scaling 1.0 with the right edge at 1920, x = 1920 - 380 - 20 = 1520. y sits 90 below
-            // the top of the working area.
-            var x = (workingArea.Right / double_scaling) - Width - 20;
-            var y = (workingArea.Y / double_scaling) + 90;
+            // WorkingArea and Position are in pixels, Width (from the markup) and the margins in
+            // device-independent units, so those are multiplied by the scaling factor. At scaling
+            // 1.0 with the right edge at 1920, x = 1920 - 380 - 20 = 1520. y sits 90 below the top
+            // of the working area.
+            var x = workingArea.Right - (Width + 20) * double_scaling;
+            var y = workingArea.Y + 90 * double_scaling;
 
             Position = new PixelPoint((int)x, (int)y);
         }

@@ -40,7 +40,7 @@ public partial class MainWindow : Window
 
     private async Task LoadUsageAsync()
     {
-        var db = new AppDbContext();
+        using var db = new AppDbContext();
         var stats = new UsageCalculationService(db);
         var today = System.DateTime.Today;
         var summary = await stats.GetDailyOverLimitSummaryAsync(today);
@@ -69,7 +69,7 @@ public partial class MainWindow : Window
         else if (summary.Score >= 100)
         {
             ScoreLabel.Text = "😞";
-            var barFullColor = new Avalonia.Media.Immutable.ImmutableSolidColorBrush(Avalonia.Media.Color.Parse("#4CAF50"));
+            var barFullColor = new Avalonia.Media.Immutable.ImmutableSolidColorBrush(Avalonia.Media.Color.Parse("#F44336"));
             ScoreColor = barFullColor;
             BarColor = barFullColor;
             BarHeight = 120;
@@ -156,12 +156,15 @@ public partial class MainWindow : Window
         for (int i = 0; i < sortedCategories.Count; i++)
         {
             var kvp = sortedCategories[i];
+            var category = categoryGroups.First(g => g.DisplayName == kvp.Key);
             catItems.Add(new
             {
                 Rank = $"#{i + 1}",
                 CategoryName = kvp.Key,
                 DurationLabel = FormatTime(kvp.Value),
-                BarWidth = kvp.Value
+                // The bar is the category's share of the day, in its color, as in the reports.
+                BarColor = new Avalonia.Media.Immutable.ImmutableSolidColorBrush(Avalonia.Media.Color.Parse(category.ColorHex ?? "#c45c3a")),
+                BarWidth = CategoryBarWidth * kvp.Value / System.Math.Max(1, catTotals.Values.Sum())
             });
         }
         CategoryPanel.IsVisible = catItems.Count > 0;

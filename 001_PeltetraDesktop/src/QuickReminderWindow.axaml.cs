@@ -17,6 +17,8 @@ public partial class QuickReminderWindow : Window
 
     private int _selectedMinutes = 0;
     private readonly bool _editMode;
+    // The key of the text shown while no time is chosen: the prompt, or the validation text.
+    private string _timeTextKey = "reminder.no_time";
 
     public QuickReminderWindow() { InitializeComponent(); }
 
@@ -29,6 +31,7 @@ public partial class QuickReminderWindow : Window
         WireTimePicker();
         ApplyLocalization();
         LocalizationService.LanguageChanged += ApplyLocalization;
+        Closed += (_, _) => LocalizationService.LanguageChanged -= ApplyLocalization;
         // Only the time of day is used, so this defaults to the next occurrence about an hour from
         // now.
         SelectTargetTime(DateTime.Now.AddHours(1));
@@ -46,6 +49,7 @@ public partial class QuickReminderWindow : Window
         _editMode = true;
         ApplyLocalization();
         LocalizationService.LanguageChanged += ApplyLocalization;
+        Closed += (_, _) => LocalizationService.LanguageChanged -= ApplyLocalization;
         MessageInput.Text = message;
         SelectTargetTime(fireAt);
     }
@@ -57,7 +61,7 @@ public partial class QuickReminderWindow : Window
         WhenLabel.Text = LocalizationService.T("reminder.when");
         // Only replaces the prompt while no time is chosen, so a language switch keeps the badge
         // and any validation text.
-        if (_selectedMinutes <= 0) SelectedTimeText.Text = "Hatırlatılacak saati seç";
+        if (_selectedMinutes <= 0) SelectedTimeText.Text = LocalizationService.T(_timeTextKey);
         CancelBtn.Content = LocalizationService.T("common.cancel");
         ConfirmBtn.Content = _editMode ? LocalizationService.T("reminder.update") : LocalizationService.T("reminder.confirm");
     }
@@ -102,7 +106,8 @@ public partial class QuickReminderWindow : Window
             _selectedMinutes = 0;
             SelectedTimeBadge.IsVisible = false;
             SelectedTimeText.IsVisible = true;
-            SelectedTimeText.Text = "Hatırlatılacak saati seç";
+            _timeTextKey = "reminder.no_time";
+            SelectedTimeText.Text = LocalizationService.T(_timeTextKey);
             SelectedTimeText.Foreground = new SolidColorBrush(Color.Parse("#F38BA8"));
             return;
         }
@@ -130,7 +135,8 @@ public partial class QuickReminderWindow : Window
             if (_selectedMinutes <= 0)
             {
                 SelectedTimeText.IsVisible = true;
-                SelectedTimeText.Text = LocalizationService.T("reminder.select_time");
+                _timeTextKey = "reminder.select_time";
+                SelectedTimeText.Text = LocalizationService.T(_timeTextKey);
                 SelectedTimeText.Foreground = new SolidColorBrush(Color.Parse("#F38BA8"));
             }
             if (string.IsNullOrWhiteSpace(MessageInput.Text))

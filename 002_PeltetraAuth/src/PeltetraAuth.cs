@@ -147,7 +147,9 @@ public static class PeltetraAuth
         var host = uri.Host;
         var port = uri.Port;
 
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Parse(host), port);
+        // A host name such as "localhost" is no address: the listener takes the loopback one.
+        var listener = new System.Net.Sockets.TcpListener(
+            System.Net.IPAddress.TryParse(host, out var address) ? address : System.Net.IPAddress.Loopback, port);
 
         try
         {
@@ -159,9 +161,9 @@ public static class PeltetraAuth
             // accepted.
             if (acceptTask.Wait(timeout))
             {
-                var client = acceptTask.Result;
+                using var client = acceptTask.Result;
 
-                var stream = client.GetStream();
+                using var stream = client.GetStream();
                 var buffer = new byte[8192];
                 // Only the first read of up to 8192 bytes is parsed, so the request line must
                 // arrive within it.

@@ -8,9 +8,12 @@ namespace Peltetra.Auth;
 public static class Secrets
 {
     /// <summary>
-    /// This is a relative path, so the secrets folder lives under the current working directory.
+    /// Under the user's local application data folder, so the secrets are found whatever the
+    /// working directory.
     /// </summary>
-    private static readonly string s_baseDircetory = "Peltetra.Desktop.Cynenia";
+    private static readonly string s_baseDircetory = Path.Combine(
+        Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
+        "Peltetra.Desktop.Cynenia");
 
     /// <summary>
     /// セキュアにトークンを保存する

@@ -69,21 +69,14 @@ public sealed class TokenSecureStore : ITokenSecureStore
         var protectedB = OperatingSystem.IsWindows()
             ? ProtectedData.Protect(b, null, DataProtectionScope.CurrentUser)
             : b;
-        // The file is written before its mode is narrowed, so there is a short window where it has
-        // the default permissions.
-        await File.WriteAllBytesAsync(_filePath, protectedB, cancellationToken).ConfigureAwait(false);
         if (!OperatingSystem.IsWindows())
         {
-            // Yalnızca sahibi: rw
-            try
-            {
-                var mode = UnixFileMode.UserRead | UnixFileMode.UserWrite;
-                File.SetUnixFileMode(_filePath, mode);
-            }
-            catch
-            {
-                /* bazı dosya sistemlerinde atlanabilir */
-            }
+            // Yalnızca sahibi: rw — before the tokens are written: a new file is created with that
+            // mode and an older one narrowed to it; a filesystem that refuses the mode fails the save.
+            var mode = UnixFileMode.UserRead | UnixFileMode.UserWrite;
+            new FileStream(_filePath, new FileStreamOptions { Mode = FileMode.OpenOrCreate, Access = FileAccess.Write, UnixCreateMode = mode }).Dispose();
+            File.SetUnixFileMode(_filePath, mode);
         }
+        await File.WriteAllBytesAsync(_filePath, protectedB, cancellationToken).ConfigureAwait(false);
     }
 }

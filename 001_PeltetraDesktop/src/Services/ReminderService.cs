@@ -26,7 +26,11 @@ public class ReminderService
     public void Start()
     {
         if (_timer is null)
-            _timer = new Timer(_ => Tick(), null, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
+            _timer = new Timer(_ =>
+            {
+                // A failed read or delete leaves the due rows in place for the next tick.
+                try { Tick(); } catch { }
+            }, null, TimeSpan.FromSeconds(1), TimeSpan.FromSeconds(1));
     }
 
     public int PendingCount
@@ -154,9 +158,11 @@ public class ReminderService
         }
 
         // Handlers get only the message text; the reminder is already removed, so GetById on its
-        // id returns null.
+        // id returns null. A throwing handler does not keep the rest of the batch from firing.
         foreach (var r in due)
-            ReminderFired?.Invoke(r.Message);
+        {
+            try { ReminderFired?.Invoke(r.Message); } catch { }
+        }
 
         if (due.Count > 0)
             RemindersChanged?.Invoke();

@@ -171,7 +171,7 @@ public static class WeeklyReportHtmlBuilder
             sb.AppendLine("<table role=\"presentation\" width=\"100%\" cellspacing=\"0\" cellpadding=\"6\" style=\"border-collapse:collapse;font-size:12px;\">");
             foreach (var s in sessions.Take(40))
             {
-                var typeLabel = s.Type == "Focus" ? L("Odak", "Focus") : L("Mola", "Break");
+                var typeLabel = s.Type == "Focus" ? L("Odak", "Focus") : s.Type == "Break" ? L("Mola", "Break") : WebUtility.HtmlEncode(s.Type);
                 // The separator is added before encoding, so the goal text is HTML-encoded along
                 // with it.
                 var goal = string.IsNullOrWhiteSpace(s.Goal) ? "" : $" · {s.Goal}";

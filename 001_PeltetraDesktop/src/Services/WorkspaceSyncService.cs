@@ -98,8 +98,9 @@ public sealed class WorkspaceSyncService : IDisposable
         }
         catch
         {
-            // A failed read still lets the push send an all-zero snapshot.
-            return (0, 0, null);
+            // A failed read pushes nothing (an all-zero snapshot would overwrite the real one);
+            // PushAsync drops the error and the next tick retries.
+            throw;
         }
     }
 

@@ -2,6 +2,7 @@ using System.Net;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
+using Avalonia.Media;
 using Avalonia.Threading;
 using Peltetra.Desktop;
 using Peltetra.Desktop.Services;
@@ -53,9 +54,12 @@ public class MainWindowTests
 
         await Until(() => Get<TextBlock>(window, "ScoreLabel").Text == "50");
         Assert.Equal(120.0 * 24 / 74, window.BarHeight, 3);
-        var categories = Rows<object>(window, "CategoryCards").Select(c => (string)c.GetType().GetProperty("CategoryName")!.GetValue(c)!).ToList();
-        Assert.Contains("Focus", categories);
-        Assert.Contains("Distraction", categories);
+        static object Of(object row, string name) => row.GetType().GetProperty(name)!.GetValue(row)!;
+        var categories = Rows<object>(window, "CategoryCards").ToDictionary(c => (string)Of(c, "CategoryName"));
+        Assert.Contains("Distraction", categories.Keys);
+        // Focus's bar is its half of the day's bar width, drawn in the category's color.
+        Assert.Equal(200.0, (double)Of(categories["Focus"], "BarWidth"));
+        Assert.Equal(Color.Parse("#A6E3A1"), ((ISolidColorBrush)Of(categories["Focus"], "BarColor")).Color);
     }
 
     [AvaloniaFact]
