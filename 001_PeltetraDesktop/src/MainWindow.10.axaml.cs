@@ -153,6 +153,7 @@ public partial class MainWindow : Window
             .OrderByDescending(kvp => kvp.Value)
             .ToList();
         var catItems = new List<object>();
+        var dayTotal = System.Math.Max(1, catTotals.Values.Sum());
         for (int i = 0; i < sortedCategories.Count; i++)
         {
             var kvp = sortedCategories[i];
@@ -164,7 +165,7 @@ public partial class MainWindow : Window
                 DurationLabel = FormatTime(kvp.Value),
                 // The bar is the category's share of the day, in its color, as in the reports.
                 BarColor = new Avalonia.Media.Immutable.ImmutableSolidColorBrush(Avalonia.Media.Color.Parse(category.ColorHex ?? "#c45c3a")),
-                BarWidth = CategoryBarWidth * kvp.Value / System.Math.Max(1, catTotals.Values.Sum())
+                BarWidth = CategoryBarWidth * kvp.Value / dayTotal
             });
         }
         CategoryPanel.IsVisible = catItems.Count > 0;
